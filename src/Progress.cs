@@ -16,7 +16,7 @@ public class Progress : MonoBehaviour {
 
 	public void SetTotalProgress (float progress, float tweenTime = 0.5f, bool cancel = false, float divisor = 100f) {
 		if (tweenTime < 0.05f) {
-			SetTotalProgFill(progress);
+			SetTotalProgFill(progress / divisor);
 			return;
 		}
 
@@ -24,7 +24,7 @@ public class Progress : MonoBehaviour {
 	}
 	public void SetCurrentProgress (float progress, float tweenTime = 0.1f, bool cancel = false, float divisor = 100f) {
 		if (tweenTime < 0.05f) {
-			SetProgFill(progress);
+			SetProgFill(progress / divisor);
 			return;
 		}
 
