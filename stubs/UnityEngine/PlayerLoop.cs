@@ -21,7 +21,7 @@ namespace UnityEngine {
             }
         }
 
-        internal static readonly List<GameObject> objects = new List<GameObject>();
+        public static readonly List<GameObject> objects = new List<GameObject>();
         static readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
         static readonly List<Routine> routines = new List<Routine>();
         static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
