@@ -99,7 +99,7 @@ namespace UnityEngine {
 
         static void Step(bool endOfFrame) {
             foreach (Routine r in routines.ToList()) {
-                if (r.endOfFrame == endOfFrame && routines.Contains(r) && r.ready()) Advance(r);
+                if (r.endOfFrame == endOfFrame && r.ready()) Advance(r);
             }
         }
 
