@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Threading;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using static LauncherRun;
 
