@@ -49,7 +49,7 @@ namespace UnityEngine {
             posted.Clear();
         }
 
-        // Runs the action on the loop's thread at the start of the next frame.
+        // Runs the action on the loop's thread in the next frame, after Start and before Update.
         public static void Post(Action action) {
             posted.Enqueue(action);
         }
@@ -86,11 +86,11 @@ namespace UnityEngine {
         }
 
         static void Frame() {
-            while (posted.TryDequeue(out Action action)) {
-                try { action(); } catch (Exception e) { Log(e); }
-            }
             foreach (MonoBehaviour b in Behaviours()) {
                 if (started.Add(b)) Send(b, "Start");
+            }
+            while (posted.TryDequeue(out Action action)) {
+                try { action(); } catch (Exception e) { Log(e); }
             }
             foreach (MonoBehaviour b in Behaviours()) Send(b, "Update");
             Step(false);
