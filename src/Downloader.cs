@@ -100,6 +100,11 @@ public class Downloader : MonoBehaviour {
                 finished = true;
             } else {
                 Debug.Log(e.Error.ToString());
+
+                if (installer != null)
+                    installer.OnDoneDownloading(Path.Combine(PathMgr.s.downloadPath, currFilename), false);
+
+                finished = true;
             }
         }
     }

@@ -11,6 +11,7 @@ public class Extract7z : MonoBehaviour {
     public int[] progress = new int[1];
     
     public bool busy;
+    public bool failed;
 
     private void Awake() {
         s = this;
@@ -47,7 +48,7 @@ public class Extract7z : MonoBehaviour {
         
         yield return CielaSpike.Ninja.JumpBack;
         
-        ExtractThread(path, outpath);
+        failed = ExtractThread(path, outpath) != 1;
         
         yield return CielaSpike.Ninja.JumpToUnity;
 
@@ -55,12 +56,15 @@ public class Extract7z : MonoBehaviour {
         
         float d = (Time.realtimeSinceStartup - t1);
         
-        print("Extracted " + path + " in " + d.ToString("0.0") + "s");
+        if (failed)
+            print("Failed to extract " + path);
+        else
+            print("Extracted " + path + " in " + d.ToString("0.0") + "s");
 
         busy = false;
     }
 
-    private void ExtractThread(string path, string outpath) {
-        lzma.doDecompress7zip(path, outpath, false, true, null, null);
+    private int ExtractThread(string path, string outpath) {
+        return lzma.doDecompress7zip(path, outpath, false, true, null, null);
     }
 }

@@ -8,6 +8,8 @@ public class GameInstaller : MonoBehaviour {
 
     public bool busy;
 
+    private bool downloadFailed;
+
     public static GameInstaller s;
 
     private void Awake() {
@@ -38,6 +40,8 @@ public class GameInstaller : MonoBehaviour {
     }
 
     private IEnumerator DownloadAndInstall(Game g) {
+        downloadFailed = false;
+        Extract7z.s.failed = false;
         Uninstall(g);
         yield return new WaitForSeconds(0.5f);
 
@@ -53,6 +57,7 @@ public class GameInstaller : MonoBehaviour {
         for (int i = 0; i < archives.Length; i++) {
             while (Extract7z.s.busy)
                 yield return new WaitForEndOfFrame();
+            if (downloadFailed || Extract7z.s.failed) break;
             
             Progress.s.SetCurrentProgress(0, 0, true);
 
@@ -79,6 +84,13 @@ public class GameInstaller : MonoBehaviour {
         Downloader.s.DownloadFile(Path.Combine(g.gameFilesUrl, GameTabUI.s.latestVer.text, "integrity.txt"), GetGamePath(g));
         while (Downloader.s.downloading) 
             yield return new WaitForEndOfFrame();
+
+        if (downloadFailed || Extract7z.s.failed) {
+            LauncherUI.s.SetStatus("Installation failed.", false);
+            busy = false;
+            LauncherUI.s.UpdateState();
+            yield break;
+        }
         
         yield return new WaitForSecondsRealtime(0.5f);
         
@@ -141,6 +153,7 @@ public class GameInstaller : MonoBehaviour {
     
         public void OnDoneDownloading(string path, bool success = true) {
         Progress.s.SetCurrentProgress(0, 0.1f);
+        if (!success) downloadFailed = true;
 
         if (success && path.Contains(".7z")) {
             LauncherUI.s.SetStatus("Installing game file...");

@@ -97,6 +97,11 @@ public class SelfUpdater : MonoBehaviour {
 			yield return new WaitForEndOfFrame();
 		}
 
+		if (Extract7z.s.failed) {
+			LoadMainScene();
+			yield break;
+		}
+
 		progressBar.fillAmount = 0.8f;
 
 		statusText.text = "Installing and restarting...";

@@ -1,4 +1,4 @@
-// Stand-in for the LZMA/7zip plug-in: hands 7z extraction on to p7zip-full's 7z command.
+// Stand-in for the LZMA/7zip plug-in: hands 7z extraction on to p7zip-full's 7z command; 1 when done, else 7z's exit code negated.
 using System.Diagnostics;
 
 public static class lzma {
@@ -9,6 +9,6 @@ public static class lzma {
         Process p = Process.Start(psi);
         p.StandardOutput.ReadToEnd();
         p.WaitForExit();
-        return p.ExitCode;
+        return p.ExitCode == 0 ? 1 : -p.ExitCode;
     }
 }

@@ -30,7 +30,7 @@ public class BuildSplitterTests : IDisposable {
 
         string[] chunks = { "bin", "docs", "bundles", "res", "assets-main", "assets-res", "managed", "levels-other" };
         string game = run.Appdata("Games/Split");
-        Assert.True(SpinWait.SpinUntil(() => chunks.All(c => lzma.doDecompress7zip(Path.Combine(outPath, c + ".7z"), game, false, true, null, null) == 0), 30000));
+        Assert.True(SpinWait.SpinUntil(() => chunks.All(c => lzma.doDecompress7zip(Path.Combine(outPath, c + ".7z"), game, false, true, null, null) == 1), 30000));
         Assert.All(chunks, c => Assert.True(Directory.Exists(Path.Combine(outPath, c))));
         Assert.All(files, f => Assert.True(File.Exists(Path.Combine(game, f))));
         File.Copy(Path.Combine(outPath, "integrity.txt"), Path.Combine(game, "integrity.txt"));

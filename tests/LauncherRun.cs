@@ -125,10 +125,10 @@ public sealed class LauncherRun : IDisposable {
         WaitUntil(() => Text("latestVer") == latestVersion);
     }
 
-    public void InstallSelected() {
+    public void InstallSelected(string status = "Installed") {
         Type("GameInstaller.Install");
         WaitUntil(() => GameInstaller.s.busy);
-        WaitUntil(() => !GameInstaller.s.busy && Text("statusTextTotal").StartsWith("Installed"));
+        WaitUntil(() => !GameInstaller.s.busy && Text("statusTextTotal").StartsWith(status));
     }
 
     public void Dispose() {

@@ -124,19 +124,17 @@ public class LauncherTests : IDisposable {
     }
 
     [Fact]
-    public void CancelledDownloadIsNotExtracted() {
+    public void CancelledDownloadStopsTheInstall() {
         run.Start();
         run.SelectGame(0);
         run.stallArchives = true;
         run.Type("GameInstaller.Install");
         run.WaitUntil(() => Downloader.s.downloading);
         run.Type("Downloader.CancelDownload");
-        Assert.False(run.OnLoop(() => Directory.Exists(PathMgr.s.downloadPath)));
-
         run.stallArchives = false;
-        run.WaitUntil(() => !GameInstaller.s.busy && Text("statusTextTotal").StartsWith("Installed"));
+        run.WaitUntil(() => !GameInstaller.s.busy && Text("statusTextTotal") == "Installation failed.");
         Assert.False(File.Exists(GamePath("Game.exe")));
-        Assert.True(File.Exists(GamePath("Data/level0")));
+        Assert.False(File.Exists(GamePath("Data/level0")));
         Assert.False(Directory.Exists(run.Appdata("Downloads")));
     }
 
@@ -187,14 +185,17 @@ public class LauncherTests : IDisposable {
     }
 
     [Fact]
-    public void MissingDescriptionOrArchiveIsReported() {
+    public void MissingDescriptionOrCorruptOrMissingArchiveIsReported() {
+        string data = Path.Combine(run.server, "game0/files/1.0/data.7z");
         File.Delete(Path.Combine(run.server, "game0/desc.txt"));
-        File.Delete(Path.Combine(run.server, "game0/files/1.0/data.7z"));
+        File.WriteAllText(data, "not an archive");
         run.Start();
         run.SelectGame(0);
         run.WaitUntil(() => Text("desc").StartsWith("Failed to load description: "));
 
-        run.InstallSelected();
+        run.InstallSelected("Installation failed.");
+        File.Delete(data);
+        run.InstallSelected("Installation failed.");
         run.WaitUntil(() => Text("installBtnText") == "Install" && Interactable("installBtn"));
         Assert.False(run.OnLoop(() => GameInstaller.s.IsValid(GameTabUI.s.selectedGame)));
     }

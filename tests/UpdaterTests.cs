@@ -26,6 +26,13 @@ public class UpdaterTests : IDisposable {
     }
 
     [Fact]
+    public void UpdateThatCannotBeFetchedLeavesTheLauncherAsItIs() {
+        File.WriteAllText(Path.Combine(run.server, "launcher/version.txt"), "1.2");
+        run.Start();
+        Assert.False(File.Exists(run.Appdata("ver.txt")));
+    }
+
+    [Fact]
     public void OsWithout64BitShowsTheWarningAndDoesNotUpdate() {
         string os = SystemInfo.operatingSystem;
         File.WriteAllText(Path.Combine(run.server, "launcher/version.txt"), "1.1");
