@@ -8,6 +8,7 @@ public class GameInstaller : MonoBehaviour {
 
     public bool busy;
 
+    private Game installing;
     private bool downloadFailed;
 
     public static GameInstaller s;
@@ -40,6 +41,7 @@ public class GameInstaller : MonoBehaviour {
     }
 
     private IEnumerator DownloadAndInstall(Game g) {
+        installing = g;
         downloadFailed = false;
         Extract7z.s.failed = false;
         Uninstall(g);
@@ -62,8 +64,8 @@ public class GameInstaller : MonoBehaviour {
             Progress.s.SetCurrentProgress(0, 0, true);
 
             
-            print("String: " + g.gameFilesUrl + "," + GameTabUI.s.latestVer.text + "," + archives[i]);
-            Downloader.s.DownloadFile(Path.Combine(g.gameFilesUrl, GameTabUI.s.latestVer.text, archives[i]));
+            print("String: " + g.gameFilesUrl + "," + GamesMgr.s.GetLatestVer(g) + "," + archives[i]);
+            Downloader.s.DownloadFile(Path.Combine(g.gameFilesUrl, GamesMgr.s.GetLatestVer(g), archives[i]));
             LauncherUI.s.SetStatus("Installing Game (" + (i + 1) + "/" + archives.Length + ")", false);
 
             while (!Downloader.s.downloading) yield return new WaitForEndOfFrame(); //yield until we wanna start checking for completion
@@ -81,7 +83,7 @@ public class GameInstaller : MonoBehaviour {
         while (Extract7z.s.busy)
             yield return new WaitForEndOfFrame(); 
         
-        Downloader.s.DownloadFile(Path.Combine(g.gameFilesUrl, GameTabUI.s.latestVer.text, "integrity.txt"), GetGamePath(g));
+        Downloader.s.DownloadFile(Path.Combine(g.gameFilesUrl, GamesMgr.s.GetLatestVer(g), "integrity.txt"), GetGamePath(g));
         while (Downloader.s.downloading) 
             yield return new WaitForEndOfFrame();
 
@@ -157,7 +159,7 @@ public class GameInstaller : MonoBehaviour {
 
         if (success && path.Contains(".7z")) {
             LauncherUI.s.SetStatus("Installing game file...");
-            Extract7z.s.Extract(path);
+            Extract7z.s.Extract(path, GetGamePath(installing));
 
             StartCoroutine(InstallStatus());
         }

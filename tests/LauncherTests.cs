@@ -88,8 +88,11 @@ public class LauncherTests : IDisposable {
         run.Start();
         run.SelectGame(0, "1.1");
         run.WaitUntil(() => Text("installBtnText") == "Update" && Interactable("installBtn"));
-        run.InstallSelected();
+        run.Type("GameInstaller.Install");
+        run.SelectGame(1);
+        run.WaitUntil(() => !GameInstaller.s.busy && Text("statusTextTotal").StartsWith("Installed"));
         Assert.Equal("1.1", File.ReadAllText(GamePath("ver.txt")));
+        Assert.False(Directory.Exists(run.Appdata("Games/CaveRun")));
     }
 
     [Fact]
