@@ -84,6 +84,8 @@ public class Downloader : MonoBehaviour {
 
         if (cancelled) {
             Debug.Log("Cancelled");
+            if (Directory.Exists(PathMgr.s.downloadPath))
+                Directory.Delete(PathMgr.s.downloadPath, true);
             
             if (installer != null)
                 installer.OnDoneDownloading(Path.Combine(PathMgr.s.downloadPath, currFilename), false);
@@ -123,7 +125,7 @@ public class Downloader : MonoBehaviour {
         if (client != null) 
             client.CancelAsync();
 
-        if (Directory.Exists(PathMgr.s.downloadPath))
+        if (!downloading && Directory.Exists(PathMgr.s.downloadPath))
             Directory.Delete(PathMgr.s.downloadPath, true);
     }
 
