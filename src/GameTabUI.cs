@@ -123,6 +123,7 @@ public class GameTabUI : MonoBehaviour
         
         UnityWebRequest descReq = UnityWebRequest.Get(g.descUrl);
         yield return descReq.SendWebRequest();
+        if (selectedGame != g) yield break;
 
         if (descReq.isNetworkError || descReq.isHttpError) {
             desc.text = "Failed to load description: \n" + descReq.error;
@@ -134,6 +135,7 @@ public class GameTabUI : MonoBehaviour
         
         UnityWebRequest newsReq = UnityWebRequest.Get(g.newsUrl);
         yield return newsReq.SendWebRequest();
+        if (selectedGame != g) yield break;
 
         if (newsReq.isNetworkError || newsReq.isHttpError) {
             news.text = "Failed to load news: \n" + newsReq.error;
@@ -146,6 +148,7 @@ public class GameTabUI : MonoBehaviour
     IEnumerator GetLatestVer(Game g) {
         while (!GamesMgr.s.hasDownloadedVersions)
             yield return new WaitForSecondsRealtime(0.1f);
+        if (selectedGame != g) yield break;
         
         latestVer.text = GamesMgr.s.GetLatestVer(g);
     }
