@@ -76,6 +76,7 @@ public class Downloader : MonoBehaviour {
     private void DownloadFileCompleted(object sender, AsyncCompletedEventArgs e) {
         print("downloading false");
         downloading = false;
+        ((WebClient)sender).Dispose();
         
         
         

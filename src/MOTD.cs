@@ -25,5 +25,6 @@ public class MOTD : MonoBehaviour {
         } else {
             text.text = www.downloadHandler.text;
         }
+        www.Dispose();
     }
 }

@@ -55,11 +55,13 @@ public class SelfUpdater : MonoBehaviour {
 		yield return www.SendWebRequest();
 
 		if (www.isNetworkError || www.isHttpError) {
+			www.Dispose();
 			LoadMainScene();
 			yield break;
 		} else {
 			latestVer = www.downloadHandler.text;
 		}
+		www.Dispose();
 
         if (!compatCheck.compatible) {
             yield break;

@@ -38,6 +38,10 @@ namespace UnityEngine.Networking {
             });
             return op;
         }
+
+        // Unity's releases the request's native memory; this one holds none.
+        public void Dispose() {
+        }
     }
 
     public static class UnityWebRequestAssetBundle {
