@@ -5,7 +5,7 @@ using UnityEngine;
 public class Logger : MonoBehaviour {
     public string logFilename = "launcherlog.txt";
 
-    void Awake () {
+    void OnEnable () {
         Application.logMessageReceived += LogConsole;
 	}
 	void OnDisable() {

@@ -68,7 +68,10 @@ namespace UnityEngine {
             int index = pendingScene;
             pendingScene = -1;
             SceneManagement.SceneManager.scenes[index]();
-            foreach (MonoBehaviour b in Behaviours()) Send(b, "Awake");
+            foreach (MonoBehaviour b in Behaviours()) {
+                Send(b, "Awake");
+                Send(b, "OnEnable");
+            }
         }
 
         static void Unload() {
