@@ -190,13 +190,13 @@ public class BuildSplitter : MonoBehaviour {
     }
 
     
-    void MirrorFolder(string relPath, string chunkPath, string copyPath) {
+    void MirrorFolder(string relPath, string chunkPath, string folderName) {
         Directory.CreateDirectory(Path.Combine(chunkPath,  relPath));
-        CopyUtils.Copy(Path.Combine(inPath, relPath, copyPath), Path.Combine(chunkPath, relPath, copyPath));
+        CopyUtils.Copy(Path.Combine(inPath, relPath, folderName), Path.Combine(chunkPath, relPath, folderName));
     }
     
-    void MirrorFile(string relPath, string chunkPath, string folderName) {
+    void MirrorFile(string relPath, string chunkPath, string fileName) {
         Directory.CreateDirectory(Path.Combine(chunkPath, relPath));
-        File.Copy(Path.Combine(inPath, relPath, folderName), Path.Combine(chunkPath, relPath, folderName));
+        File.Copy(Path.Combine(inPath, relPath, fileName), Path.Combine(chunkPath, relPath, fileName));
     }
 }
