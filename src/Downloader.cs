@@ -113,11 +113,11 @@ public class Downloader : MonoBehaviour {
     }
 
     private void client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e) {
-        progress = (float)e.BytesReceived * 100 / (float)e.TotalBytesToReceive;
+        progress = (float)e.BytesReceived * 100 / e.TotalBytesToReceive;
         
         bytes = e.BytesReceived / 1000 + " / " + e.TotalBytesToReceive / 1000;
 
-        currentMb = ((float)e.BytesReceived / 1048576.0f);
+        currentMb = e.BytesReceived / 1048576.0f;
     }
 
     public void CancelDownload() {
