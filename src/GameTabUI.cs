@@ -96,16 +96,16 @@ public class GameTabUI : MonoBehaviour
 
         Button b = tab.GetComponent<Button>();
         
-        ColorBlock x = b.colors;
+        ColorBlock colors = b.colors;
 
         if (state) {
-            x.normalColor = activeTabColor;
+            colors.normalColor = activeTabColor;
         }
         else {
-            x.normalColor = inActiveTabColor;
+            colors.normalColor = inActiveTabColor;
         }
 
-        b.colors = x;
+        b.colors = colors;
     }
 
     public void SetTab(byte tabIndex, string tabName, Sprite ico) {
